@@ -102,6 +102,51 @@ CREATE TABLE IF NOT EXISTS participantes (
     nombre VARCHAR(100)
 );
 
+-- fecha as 'yyyy-mm-dd'.
+CREATE TABLE IF NOT EXISTS respuestas (
+    id INT AUTO_INCREMENT PRIMARY KEY,
+    idAgenda INT NOT NULL,
+    idContrato INT NOT NULL,
+    fecha DATE,
+    texto TEXT
+);
+
+CREATE TABLE IF NOT EXISTS fases (
+    id INT AUTO_INCREMENT PRIMARY KEY,
+    idAgenda INT NOT NULL,
+    orden INT NOT NULL,
+    nombre VARCHAR(100)
+);
+
+CREATE TABLE IF NOT EXISTS documentos (
+    id INT AUTO_INCREMENT PRIMARY KEY,
+    idAgenda INT NOT NULL,
+    nombre VARCHAR(200),
+    url VARCHAR(500)
+);
+
+-- Holidays of outside contacts (known by phone) that a contract records.
+CREATE TABLE IF NOT EXISTS vacacionesForaneos (
+    id INT AUTO_INCREMENT PRIMARY KEY,
+    idContrato INT NOT NULL,
+    telefono VARCHAR(20) NOT NULL,
+    fechaInicio DATE,
+    fechaFin DATE
+);
+
+CREATE TABLE IF NOT EXISTS clientes (
+    id INT AUTO_INCREMENT PRIMARY KEY,
+    idContrato INT NOT NULL,
+    nombre VARCHAR(200),
+    telefono VARCHAR(20)
+);
+
+-- The procedures that GiveObtenerTablaDatos may call by id.
+CREATE TABLE IF NOT EXISTS SYS_PROCEDIMIENTOSWEBSERVICE (
+    id INT AUTO_INCREMENT PRIMARY KEY,
+    nombre VARCHAR(128) NOT NULL
+);
+
 DELIMITER //
 
 CREATE OR REPLACE FUNCTION contratoDeToken(token VARCHAR(64)) RETURNS INT READS SQL DATA
@@ -235,5 +280,117 @@ END//
 
 CREATE OR REPLACE PROCEDURE wsDatos(token VARCHAR(64), tipoPantalla VARCHAR(50), id INT)
     CALL wsDatosSesion(contratoDeToken(token), tipoPantalla, id)//
+
+CREATE OR REPLACE PROCEDURE wsAgendaListaSesion(idContrato INT, fecha INT)
+    SELECT a.id, a.fecha, a.hora, a.duracionEstimada, a.asunto, a.lugar, a.descripcion, a.tipo, a.origen, a.etiquetas
+        FROM agenda a WHERE a.idContrato = idContrato AND a.fecha = fecha ORDER BY a.hora, a.id//
+
+CREATE OR REPLACE PROCEDURE wsAgendaLista(token VARCHAR(64), fecha INT)
+    CALL wsAgendaListaSesion(contratoDeToken(token), fecha)//
+
+CREATE OR REPLACE PROCEDURE wsAgendaSesion(idContrato INT, Finicio INT)
+    SELECT a.id, a.fecha, a.hora, a.duracionEstimada, a.asunto, a.lugar, a.descripcion, a.tipo, a.origen, a.etiquetas
+        FROM agenda a WHERE a.idContrato = idContrato AND a.fecha >= Finicio ORDER BY a.fecha, a.hora, a.id//
+
+CREATE OR REPLACE PROCEDURE wsAgenda(token VARCHAR(64), Finicio INT)
+    CALL wsAgendaSesion(contratoDeToken(token), Finicio)//
+
+CREATE OR REPLACE PROCEDURE wsCrearAgendaSesion(fecha INT, hora INT, duracionestimada VARCHAR(20), proyecto INT,
+    idContrato INT, asunto VARCHAR(200), lugar VARCHAR(200), descripcion TEXT, tipo INT, origen INT)
+BEGIN
+    INSERT INTO agenda (idContrato, fecha, hora, duracionEstimada, proyecto, asunto, lugar, descripcion, tipo, origen)
+        SELECT k.id, fecha, hora, duracionestimada, proyecto, asunto, lugar, descripcion, tipo, origen
+        FROM contratos k WHERE k.id = idContrato;
+    SELECT a.id, a.fecha, a.hora, a.duracionEstimada, a.proyecto, a.asunto, a.lugar, a.descripcion, a.tipo, a.origen
+        FROM agenda a WHERE a.id = LAST_INSERT_ID() AND a.idContrato = idContrato;
+END//
+
+CREATE OR REPLACE PROCEDURE wsCrearAgenda(fecha INT, hora INT, duracionestimada VARCHAR(20), proyecto INT,
+    token VARCHAR(64), asunto VARCHAR(200), lugar VARCHAR(200), descripcion TEXT, tipo INT, origen INT)
+    CALL wsCrearAgendaSesion(fecha, hora, duracionestimada, proyecto, contratoDeToken(token), asunto, lugar, descripcion, tipo, origen)//
+
+CREATE OR REPLACE PROCEDURE wsActualizarPrioridadTipoSesion(idContrato INT, agenda INT, etiquetas VARCHAR(200))
+BEGIN
+    UPDATE agenda a SET a.etiquetas = etiquetas WHERE a.id = agenda AND a.idContrato = idContrato;
+    SELECT a.id, a.asunto, a.etiquetas FROM agenda a WHERE a.id = agenda AND a.idContrato = idContrato;
+END//
+
+CREATE OR REPLACE PROCEDURE wsActualizarPrioridadTipo(token VARCHAR(64), agenda INT, etiquetas VARCHAR(200))
+    CALL wsActualizarPrioridadTipoSesion(contratoDeToken(token), agenda, etiquetas)//
+
+CREATE OR REPLACE PROCEDURE wsrespuestasAgendaSesion(agenda INT, idContrato INT)
+    SELECT r.id, r.fecha, r.texto, k.nombre AS autor FROM respuestas r
+        JOIN agenda a ON a.id = r.idAgenda JOIN contratos k ON k.id = r.idContrato
+        WHERE r.idAgenda = agenda AND a.idContrato = idContrato ORDER BY r.fecha, r.id//
+
+CREATE OR REPLACE PROCEDURE wsrespuestasAgenda(agenda INT, token VARCHAR(64))
+    CALL wsrespuestasAgendaSesion(agenda, contratoDeToken(token))//
+
+CREATE OR REPLACE PROCEDURE wsRespuestaSesion(Agenda INT, fecha VARCHAR(10), texto TEXT, idContrato INT)
+BEGIN
+    INSERT INTO respuestas (idAgenda, idContrato, fecha, texto)
+        SELECT a.id, a.idContrato, fecha, texto FROM agenda a WHERE a.id = Agenda AND a.idContrato = idContrato;
+    SELECT r.id, r.idAgenda, r.fecha, r.texto FROM respuestas r WHERE r.id = LAST_INSERT_ID() AND r.idContrato = idContrato;
+END//
+
+CREATE OR REPLACE PROCEDURE wsRespuesta(Agenda INT, fecha VARCHAR(10), texto TEXT, token VARCHAR(64))
+    CALL wsRespuestaSesion(Agenda, fecha, texto, contratoDeToken(token))//
+
+CREATE OR REPLACE PROCEDURE wsFasesSesion(agenda INT)
+    SELECT f.id, f.nombre, f.orden FROM fases f WHERE f.idAgenda = agenda ORDER BY f.orden//
+
+CREATE OR REPLACE PROCEDURE wsFases(agenda INT, token VARCHAR(64))
+    SELECT f.id, f.nombre, f.orden FROM fases f JOIN agenda a ON a.id = f.idAgenda
+        WHERE f.idAgenda = agenda AND a.idContrato = contratoDeToken(token) ORDER BY f.orden//
+
+CREATE OR REPLACE PROCEDURE wsParticipantesSesion(agenda INT)
+    SELECT p.id, p.nombre FROM participantes p WHERE p.idAgenda = agenda ORDER BY p.id//
+
+CREATE OR REPLACE PROCEDURE wsParticipantes(token VARCHAR(64), agenda INT)
+    SELECT p.id, p.nombre FROM participantes p JOIN agenda a ON a.id = p.idAgenda
+        WHERE p.idAgenda = agenda AND a.idContrato = contratoDeToken(token) ORDER BY p.id//
+
+CREATE OR REPLACE PROCEDURE wsDocumentacionAgenda(Agenda INT)
+    SELECT d.id, d.nombre, d.url FROM documentos d WHERE d.idAgenda = Agenda ORDER BY d.id//
+
+-- contactosJSON: [{"nombre":"Ana","telefono":"600111222"}, ...]
+CREATE OR REPLACE PROCEDURE wsContactosPlanSesion(idContrato INT, contactosJSON TEXT)
+    SELECT j.nombre, j.telefono, k.id AS idContrato
+        FROM JSON_TABLE(contactosJSON, '$[*]' COLUMNS (nombre VARCHAR(100) PATH '$.nombre', telefono VARCHAR(20) PATH '$.telefono')) j
+        JOIN contratos k ON k.telefono = j.telefono JOIN contratos yo ON yo.id = idContrato//
+
+CREATE OR REPLACE PROCEDURE wsContactosPlan(token VARCHAR(64), contactosJSON TEXT)
+    CALL wsContactosPlanSesion(contratoDeToken(token), contactosJSON)//
+
+CREATE OR REPLACE PROCEDURE wsVacacionesForaneosSesion(telefono VARCHAR(20), fechaInicio VARCHAR(10), fechaFin VARCHAR(10), idContrato INT)
+BEGIN
+    INSERT INTO vacacionesForaneos (idContrato, telefono, fechaInicio, fechaFin)
+        SELECT k.id, telefono, fechaInicio, fechaFin FROM contratos k WHERE k.id = idContrato;
+    SELECT v.id, v.telefono, v.fechaInicio, v.fechaFin FROM vacacionesForaneos v
+        WHERE v.id = LAST_INSERT_ID() AND v.idContrato = idContrato;
+END//
+
+CREATE OR REPLACE PROCEDURE wsVacacionesForaneos(telefono VARCHAR(20), fechaInicio VARCHAR(10), fechaFin VARCHAR(10), token VARCHAR(64))
+    CALL wsVacacionesForaneosSesion(telefono, fechaInicio, fechaFin, contratoDeToken(token))//
+
+CREATE OR REPLACE PROCEDURE wsEliminarVacacionesForaneosSesion(telefono VARCHAR(20), idContrato INT)
+BEGIN
+    DELETE FROM vacacionesForaneos
+        WHERE vacacionesForaneos.telefono = telefono AND vacacionesForaneos.idContrato = idContrato;
+    SELECT ROW_COUNT() AS eliminadas;
+END//
+
+CREATE OR REPLACE PROCEDURE wsEliminarVacacionesForaneos(telefono VARCHAR(20), token VARCHAR(64))
+    CALL wsEliminarVacacionesForaneosSesion(telefono, contratoDeToken(token))//
+
+CREATE OR REPLACE PROCEDURE wsConsultarVacacionesForaneosSesion(telefono VARCHAR(20), idContrato INT)
+    SELECT v.id, v.telefono, v.fechaInicio, v.fechaFin FROM vacacionesForaneos v
+        WHERE v.telefono = telefono AND v.idContrato = idContrato ORDER BY v.fechaInicio, v.id//
+
+CREATE OR REPLACE PROCEDURE wsConsultarVacacionesForaneos(telefono VARCHAR(20), token VARCHAR(64))
+    CALL wsConsultarVacacionesForaneosSesion(telefono, contratoDeToken(token))//
+
+CREATE OR REPLACE PROCEDURE wsBuscadorClientes(idContrato INT)
+    SELECT c.id, c.nombre, c.telefono FROM clientes c WHERE c.idContrato = idContrato ORDER BY c.nombre, c.id//
 
 DELIMITER ;

@@ -29,9 +29,14 @@ public static class Datos
         return "u" + Guid.NewGuid().ToString("N").Substring(0, 15);
     }
 
-    public static int NuevoContrato(string usuario, string nombre = "Ana")
+    public static string NuevoTelefono()
     {
-        return Insertar("insert into contratos (usuario, password, nombre, telefono) values (@p0, 'clave1', @p1, '600111222')", usuario, nombre);
+        return "6" + new Random(Guid.NewGuid().GetHashCode()).Next(10000000, 99999999);
+    }
+
+    public static int NuevoContrato(string usuario, string telefono = "600111222")
+    {
+        return Insertar("insert into contratos (usuario, password, nombre, telefono) values (@p0, 'clave1', 'Ana', @p1)", usuario, telefono);
     }
 
     // A session opened through Login; returns its token.
