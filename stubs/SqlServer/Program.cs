@@ -37,13 +37,9 @@ class Program
             NetworkStream red = cliente.GetStream();
             try
             {
-                while (Tds.LeerMensaje(red, out byte tipo, out byte estado, out byte[] datos))
+                while (Tds.LeerMensaje(red, out byte tipo, out byte[] datos))
                 {
                     Tds respuesta = new Tds();
-                    if ((estado & 0x08) != 0)
-                    {
-                        respuesta.EnvChange(18, new byte[] { 0 }, new byte[] { 0 });
-                    }
                     switch (tipo)
                     {
                         case 0x12:
@@ -63,9 +59,6 @@ class Program
                             break;
                         case 0x03:
                             Ejecutar(datos, mariadb, respuesta);
-                            break;
-                        case 0x06:
-                            respuesta.Done(0xFD, 0x20, 0);
                             break;
                         default:
                             respuesta.Error(50000, "Tipo de mensaje TDS no soportado: " + tipo);

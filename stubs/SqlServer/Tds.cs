@@ -13,11 +13,10 @@ class Tds
 
     readonly MemoryStream buffer = new MemoryStream();
 
-    public static bool LeerMensaje(Stream red, out byte tipo, out byte estado, out byte[] datos)
+    public static bool LeerMensaje(Stream red, out byte tipo, out byte[] datos)
     {
         MemoryStream mensaje = new MemoryStream();
         tipo = 0;
-        estado = 0;
         datos = null;
         byte[] cabecera = new byte[8];
         do
@@ -26,11 +25,7 @@ class Tds
             {
                 return false;
             }
-            if (mensaje.Length == 0)
-            {
-                tipo = cabecera[0];
-                estado = cabecera[1];
-            }
+            tipo = cabecera[0];
             byte[] cuerpo = new byte[(cabecera[2] << 8 | cabecera[3]) - 8];
             if (!Leer(red, cuerpo))
             {
