@@ -105,7 +105,7 @@ class Tds
         Done(0xFD, 0x00, 0);
     }
 
-    public void EnvChange(byte tipo, byte[] nuevo, byte[] viejo)
+    void EnvChange(byte tipo, byte[] nuevo, byte[] viejo)
     {
         Bytes(0xE3);
         UInt16(1 + nuevo.Length + viejo.Length);
