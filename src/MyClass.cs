@@ -502,7 +502,7 @@ namespace _WebservicesIntegradoPlan
                 Sb.Append(TempStr + "},");
             }
 
-            Sb = new StringBuilder(Sb.ToString().Substring(0, Sb.ToString().Length - 1));
+            Sb = new StringBuilder(Sb.ToString().TrimEnd(','));
 
             Sb.Append("]}");
 
@@ -540,7 +540,7 @@ namespace _WebservicesIntegradoPlan
                 Sb.Append(TempStr + "},");
             }
 
-            Sb = new StringBuilder(Sb.ToString().Substring(0, Sb.ToString().Length - 1));
+            Sb = new StringBuilder(Sb.ToString().TrimEnd(','));
 
             Sb.Append("]");
 

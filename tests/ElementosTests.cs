@@ -114,4 +114,18 @@ public class ElementosTests
             Assert.Equal(new[] { "Ana", "Luis" }, pantalla["Table1"].Select(p => (string)p["nombre"]));
         }
     }
+
+    [Fact]
+    public void Datos_ElementoSinBotones_DevuelveTable1Vacia()
+    {
+        string token = Datos.NuevaSesion(out int contrato);
+        int elemento = NuevoElemento(contrato, 1, "rechazado");
+
+        foreach (string json in new[] { servicio.GiveDatos(token, "elemento", elemento), servicio.GiveDatosSesion(contrato, "elemento", elemento) })
+        {
+            JObject pantalla = JObject.Parse(json);
+            Assert.Equal("rechazado", (string)pantalla["Table"][0]["estado"]);
+            Assert.Empty(pantalla["Table1"]);
+        }
+    }
 }

@@ -14,5 +14,9 @@ public class MyClassTests
         Dt.Rows.Add("2", "Luis");
 
         Assert.Equal("{\"clientes\" : [{\"id\" : \"1\",\"nombre\" : \"Ana\"},{\"id\" : \"2\",\"nombre\" : \"Luis\"}]}", MyClass.GetJSONString(Dt));
+
+        DataTable vacia = new DataTable("vacia");
+        vacia.Columns.Add("id");
+        Assert.Equal("{\"vacia\" : []}", MyClass.GetJSONString(vacia));
     }
 }
