@@ -398,7 +398,7 @@ namespace _WebservicesIntegradoPlan
             {
                 String e = ex.Message;
                 if (MyCn.State == ConnectionState.Open) MyCn.Close();
-                return "";
+                return null;
             }
         }
 
@@ -437,7 +437,7 @@ namespace _WebservicesIntegradoPlan
             {
                 String e = ex.Message;
                 if (MyCn.State == ConnectionState.Open) MyCn.Close();
-                return "";
+                return null;
             }
         }
 
@@ -480,7 +480,7 @@ namespace _WebservicesIntegradoPlan
             {
 
                 StrDc[i] = Dt.Columns[i].Caption;
-                HeadStr += "\"" + StrDc[i] + "\" : \"" + StrDc[i] + i.ToString() + "¾\",";
+                HeadStr += "\"" + StrDc[i] + "\" : " + StrDc[i] + i.ToString() + "¾,";
 
             }
 
@@ -496,7 +496,7 @@ namespace _WebservicesIntegradoPlan
 
                 for (int j = 0; j < Dt.Columns.Count; j++)
                 {
-                    TempStr = TempStr.Replace(Dt.Columns[j] + j.ToString() + "¾", Dt.Rows[i][j].ToString());
+                    TempStr = TempStr.Replace(Dt.Columns[j] + j.ToString() + "¾", Newtonsoft.Json.JsonConvert.ToString(Dt.Rows[i][j].ToString()));
                 }
 
                 Sb.Append(TempStr + "},");
@@ -518,7 +518,7 @@ namespace _WebservicesIntegradoPlan
             {
 
                 StrDc[i] = Dt.Columns[i].Caption;
-                HeadStr += "\"" + StrDc[i] + "\" : \"" + StrDc[i] + i.ToString() + "¾\",";
+                HeadStr += "\"" + StrDc[i] + "\" : " + StrDc[i] + i.ToString() + "¾,";
 
             }
 
@@ -534,7 +534,7 @@ namespace _WebservicesIntegradoPlan
 
                 for (int j = 0; j < Dt.Columns.Count; j++)
                 {
-                    TempStr = TempStr.Replace(Dt.Columns[j] + j.ToString() + "¾", Dt.Rows[i][j].ToString());
+                    TempStr = TempStr.Replace(Dt.Columns[j] + j.ToString() + "¾", Newtonsoft.Json.JsonConvert.ToString(Dt.Rows[i][j].ToString()));
                 }
 
                 Sb.Append(TempStr + "},");
@@ -1943,7 +1943,7 @@ namespace _WebservicesIntegradoPlan
                 {
                     if (i == 0)
                     {
-                        cadenaJS = "{" + GetJSONStringMultiplesTablas(ds.Tables[i]);
+                        cadenaJS = "{" + GetJSONStringMultiplesTablas(ds.Tables[i]) + (ds.Tables.Count == 1 ? "}" : "");
                     }
                     else if (i == ds.Tables.Count - 1)
                     {
@@ -1995,7 +1995,7 @@ namespace _WebservicesIntegradoPlan
                 {
                     if (i == 0)
                     {
-                        cadenaJS = "{" + GetJSONStringMultiplesTablas(ds.Tables[i]);
+                        cadenaJS = "{" + GetJSONStringMultiplesTablas(ds.Tables[i]) + (ds.Tables.Count == 1 ? "}" : "");
                     }
                     else if (i == ds.Tables.Count - 1)
                     {
@@ -2202,7 +2202,7 @@ namespace _WebservicesIntegradoPlan
 
         public string GiveObtenerTablaDatos(cComunArea cArea, string idElemento, string datosXML, int contrato, string cadCon)
         {
-            SqlConnection MyCn;
+            SqlConnection MyCn = null;
             SqlCommand MyCmd;
             try
             {
@@ -2297,6 +2297,10 @@ namespace _WebservicesIntegradoPlan
             {
                 String e = ex.Message;
                 return "Algun parametro falta o no se reconoce: " + e;
+            }
+            finally
+            {
+                if (MyCn != null) MyCn.Close();
             }
         }
 

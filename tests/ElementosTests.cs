@@ -104,13 +104,13 @@ public class ElementosTests
     public void Datos_DevuelveLaEntradaYSusParticipantes()
     {
         string token = Datos.NuevaSesion(out int contrato);
-        int agenda = Datos.Insertar("insert into agenda (idContrato, fecha, hora, asunto) values (@p0, 20261214, 930, 'Reunion')", contrato);
+        int agenda = Datos.Insertar("insert into agenda (idContrato, fecha, hora, asunto) values (@p0, 20261214, 930, @p1)", contrato, "Reunion \"Norte\"");
         Datos.Insertar("insert into participantes (idAgenda, nombre) values (@p0, 'Ana'), (@p0, 'Luis')", agenda);
 
         foreach (string json in new[] { servicio.GiveDatos(token, "agenda", agenda), servicio.GiveDatosSesion(contrato, "agenda", agenda) })
         {
             JObject pantalla = JObject.Parse(json);
-            Assert.Equal("Reunion", (string)pantalla["Table"][0]["asunto"]);
+            Assert.Equal("Reunion \"Norte\"", (string)pantalla["Table"][0]["asunto"]);
             Assert.Equal(new[] { "Ana", "Luis" }, pantalla["Table1"].Select(p => (string)p["nombre"]));
         }
     }

@@ -1,5 +1,6 @@
 using System.Data;
 using _WebservicesIntegradoPlan;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 public class MyClassTests
@@ -18,5 +19,10 @@ public class MyClassTests
         DataTable vacia = new DataTable("vacia");
         vacia.Columns.Add("id");
         Assert.Equal("{\"vacia\" : []}", MyClass.GetJSONString(vacia));
+
+        DataTable notas = new DataTable("notas");
+        notas.Columns.Add("texto");
+        notas.Rows.Add("Dijo \"sí\" en C:\\obra\nfin");
+        Assert.Equal("Dijo \"sí\" en C:\\obra\nfin", (string)JObject.Parse(MyClass.GetJSONString(notas))["notas"][0]["texto"]);
     }
 }

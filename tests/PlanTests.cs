@@ -1,4 +1,6 @@
+using System.Configuration;
 using System.Linq;
+using _Apunte;
 using _WebservicesIntegradoPlan;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -84,5 +86,21 @@ public class PlanTests
 
         Assert.Equal("El procedimiento no existe", servicio.GiveObtenerTablaDatos("-1", "<parametros/>", 1));
         Assert.StartsWith("Algun parametro falta o no se reconoce: ", servicio.GiveObtenerTablaDatos(id.ToString(), "<parametros>" + Parametro("idcontrato", "1", null) + "</parametros>", 1));
+    }
+
+    [Fact]
+    public void ObtenerTablaDatos_CierraLaConexionEnCadaRespuesta()
+    {
+        string cadCon = ConfigurationManager.ConnectionStrings["cadCon"].ConnectionString + ";Max Pool Size=1;Connect Timeout=3";
+        int contrato = Datos.NuevoContrato(Datos.NuevoUsuario());
+        int id = Datos.Insertar("insert into SYS_PROCEDIMIENTOSWEBSERVICE (nombre) values (@p0)", "wsBuscadorClientes");
+        string xml = "<parametros>" + Parametro("idcontrato", "1", "int") + "</parametros>";
+        cComunArea cArea = new cComunArea(contrato, cadCon);
+        MyClass datos = new MyClass();
+
+        Assert.Empty(Datos.Tabla(datos.GiveObtenerTablaDatos(cArea, id.ToString(), xml, contrato, cadCon)));
+        Assert.Equal("El procedimiento no existe", datos.GiveObtenerTablaDatos(cArea, "-1", xml, contrato, cadCon));
+        Assert.Equal("Algun parametro falta o no se reconoce: Root element is missing.", datos.GiveObtenerTablaDatos(cArea, id.ToString(), "", contrato, cadCon));
+        Assert.Empty(Datos.Tabla(datos.GiveObtenerTablaDatos(cArea, id.ToString(), xml, contrato, cadCon)));
     }
 }
