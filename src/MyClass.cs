@@ -2255,10 +2255,10 @@ namespace _WebservicesIntegradoPlan
                         if (!listaPostPermitidos.Contains(nombres[0].InnerText))
                         {
                             //Si me llega el contar contrato lo proceso, si no paso el valor que me llega
-                            int contador = nombres[0].InnerText.IndexOf("contrato");
+                            int posicion = nombres[0].InnerText.IndexOf("contrato");
 
                             String valor = "";
-                            if (contador != -1)
+                            if (posicion != -1)
                             {
                                 valor = contrato.ToString();
                             }
