@@ -2242,7 +2242,6 @@ namespace _WebservicesIntegradoPlan
                     listaPostPermitidos.Add("usuario");
                     listaPostPermitidos.Add("password");
                     listaPostPermitidos.Add("app");
-                    int k = 0;
 
                     //si es el mismo que nos llega pasamos siempre el contrato
                     foreach (XmlElement xnl in xnList)
@@ -2268,7 +2267,6 @@ namespace _WebservicesIntegradoPlan
                             }
                             consulta.Parameters.Add(new SqlParameter(nombres[0].InnerText, tipoCampo));
                             consulta.Parameters[nombres[0].InnerText].Value = valor;
-                            k++;
                         }
                     }
 
